@@ -112,10 +112,10 @@ public class HUDElement : MonoBehaviour, ICursorCollider {
 			s_last = null;
 		}
 		if(s_firstButton == this) {
-			s_firstButton = null;
+			s_firstButton = m_nextButton;
 		}
 		if(s_lastButton == this) {
-			s_lastButton = null;
+			s_lastButton = m_prevButton;
 		}
 		if(s_selected == this) {
 			s_selected = null;

@@ -47,7 +47,8 @@ namespace Steamworks
 	internal sealed class StoreData
 	{
 		public List<StoreUser> users = new List<StoreUser>();
-		public List<StoreBoard> boards = new List<StoreBoard>();
+		// The app's own board, set up once on Steam's side rather than by the game: "ranking" holds each player's rank.
+		public List<StoreBoard> boards = new List<StoreBoard> { new StoreBoard { id = 1, name = "ranking", sort = ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, display = ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric } };
 		public long uploads;
 
 		public StoreUser User(ulong id) { return users.Find(u => u.id == id); }

@@ -1,0 +1,95 @@
+// Drives the scene the start builds, as a player would: a fresh stand-in folder, the day server, frames and input.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class Play
+{
+	static DayServer.Server s_server;
+
+	public static DayServer.Server server => s_server;
+
+	/// <summary>Loads the scene with a new store (unless <paramref name="keepDir"/>) and waits for the start screen.</summary>
+	public static void Start(string user = "pilot", long daySeconds = 86400, bool steamOff = false, string keepDir = null, bool waitForScreen = true)
+	{
+		StandIn.Reset();
+		s_server?.Stop();
+		Environment.SetEnvironmentVariable("STANDIN_DIR", keepDir ?? Directory.CreateTempSubdirectory("standin").FullName);
+		Environment.SetEnvironmentVariable("STEAM_USER", user);
+		Environment.SetEnvironmentVariable("STEAM_OFF", steamOff ? "1" : null);
+		s_server = DayServer.Server.Start(daySeconds);
+		StandIn.RegisterScene(() => Scene.Build(s_server.url));
+		Application.LoadLevel(0);
+		Frames(1);
+		if (waitForScreen)
+			Assert.True(Until(() => Shows("TO LAUNCH"), 20f), "no start screen: " + Text);
+	}
+
+	public static string dir => Environment.GetEnvironmentVariable("STANDIN_DIR");
+
+	/// <summary>Steps frames of 1/60 s; the inputs named are held meanwhile (buttons, keys, axis=value).</summary>
+	public static void Frames(int count, params string[] inputs)
+	{
+		Hold(inputs, true);
+		for (int i = 0; i < count; i++)
+			StandIn.Frame(1f / 60f);
+		Hold(inputs, false);
+	}
+
+	public static void Seconds(float seconds, params string[] inputs)
+	{
+		Frames(Mathf.CeilToInt(seconds * 60f), inputs);
+	}
+
+	/// <summary>Steps frames until the condition holds, giving the loopback server real time to answer.</summary>
+	public static bool Until(Func<bool> condition, float maxSeconds, params string[] inputs)
+	{
+		Hold(inputs, true);
+		bool met = false;
+		for (int i = 0; !(met = condition()) && i < maxSeconds * 60f; i++)
+		{
+			StandIn.Frame(1f / 60f);
+			System.Threading.Thread.Sleep(1);
+		}
+		Hold(inputs, false);
+		return met;
+	}
+
+	static void Hold(string[] inputs, bool held)
+	{
+		foreach (var input in inputs)
+		{
+			int sep = input.IndexOf('=');
+			if (sep > 0)
+				Input.SetAxis(input.Substring(0, sep), held ? float.Parse(input.Substring(sep + 1), System.Globalization.CultureInfo.InvariantCulture) : 0f);
+			else if (Enum.TryParse(input, out KeyCode key))
+				Input.SetKey(key, held);
+			else
+				Input.SetButton(input, held);
+		}
+	}
+
+	/// <summary>Presses and releases a button or key (one frame held, one frame up).</summary>
+	public static void Press(string input)
+	{
+		Frames(1, input);
+		Frames(1);
+	}
+
+	public static string[] Lines => UnityEngine.Object.FindObjectsOfType<TextMesh>().Select(t => t.text).Where(t => !string.IsNullOrEmpty(t)).ToArray();
+
+	public static string Text => string.Join("\n", Lines);
+
+	public static bool Shows(string text) => Lines.Any(l => l.Contains(text));
+
+	/// <summary>Launches the run from the start screen with thrust.</summary>
+	public static void Launch()
+	{
+		Frames(30, "thrust");
+		Assert.True(GameManager.isActive, "run did not start: " + Text);
+	}
+}

@@ -26,7 +26,18 @@ static class Play
 		Application.LoadLevel(0);
 		Frames(1);
 		if (waitForScreen)
-			Assert.True(Until(() => Shows("TO LAUNCH"), 20f), "no start screen: " + Text);
+			Screen();
+	}
+
+	/// <summary>Steps frames until the start screen shows, giving the loopback server real time to answer.</summary>
+	public static void Screen()
+	{
+		for (int i = 0; i < 1200 && !Shows("TO LAUNCH"); i++)
+		{
+			StandIn.Frame(1f / 60f);
+			System.Threading.Thread.Sleep(5);
+		}
+		Assert.True(Shows("TO LAUNCH"), "no start screen: " + Text);
 	}
 
 	public static string dir => Environment.GetEnvironmentVariable("STANDIN_DIR");

@@ -1,4 +1,4 @@
-// Stand-in for Unity's engine (part MEDIA: screen and quality), written from the game's calls. The native display is 1920x1080.
+// Stand-in for Unity's engine (part MEDIA: screen and quality), written from the game's calls. The native display is 1920x1080; as Unity does, the window size, fullscreen flag and quality level are kept in PlayerPrefs for the next start.
 namespace UnityEngine
 {
 	public struct Resolution
@@ -9,15 +9,15 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1920;
-		public static int height { get; private set; } = 1080;
-		public static bool fullScreen { get; set; } = true;
+		public static int width => PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920);
+		public static int height => PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080);
+		public static bool fullScreen { get { return PlayerPrefs.GetInt("Screenmanager Is Fullscreen mode", 1) != 0; } set { PlayerPrefs.SetInt("Screenmanager Is Fullscreen mode", value ? 1 : 0); } }
 		public static Resolution currentResolution { get { return new Resolution { width = 1920, height = 1080 }; } }
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
-			Screen.width = width;
-			Screen.height = height;
+			PlayerPrefs.SetInt("Screenmanager Resolution Width", width);
+			PlayerPrefs.SetInt("Screenmanager Resolution Height", height);
 			fullScreen = fullscreen;
 		}
 	}
@@ -25,7 +25,7 @@ namespace UnityEngine
 	public static class QualitySettings
 	{
 		static readonly string[] s_names = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
-		static int s_level = 5;
+		static int s_level { get { return PlayerPrefs.GetInt("UnityGraphicsQuality", 5); } set { PlayerPrefs.SetInt("UnityGraphicsQuality", value); } }
 
 		public static string[] names { get { return (string[])s_names.Clone(); } }
 		public static int vSyncCount { get; set; } = 1;

@@ -103,7 +103,7 @@ public static class Scene
 		textInput = Obj("TextInput", hudGo.transform, new Vector3(0f, 5f, -25f), false).AddComponent<HUDTextInput>();
 		textInput.m_text = textInput.gameObject.AddComponent<TextMesh>();
 		textInput.m_onEdited = new StringEvent();
-		textInput.m_onEdited.AddPersistentListener(gm.PrintWarning);
+		textInput.m_onEdited.AddPersistentListener(name => board.AddPlayer(name, GameManager.score.ToString(), true));
 
 		// Prefabs: active templates under an inactive root, so Weapon's clones come out active
 		s_prefabs = Root("Prefabs", 0, false).transform;
@@ -158,7 +158,7 @@ public static class Scene
 		player.m_camShakeOnBurn = "burn";
 		player.m_camShakeOnFire = "fire";
 		player.m_camTarget = cam.m_target = Root("CamTarget").transform;
-		player.m_onDeath = EventObj("Death", 0f, () => gm.EndGame("SHOT DOWN"));
+		player.m_onDeath = EventObj("Death", 0f, () => gm.EndGame("SHOT DOWN"), board.Clear, () => textInput.gameObject.SetActive(true));
 		var controls = playerGo.AddComponent<ClientControls>();
 		controls.m_arrowSmall = Shape(2f);
 		controls.m_arrowMed = Shape(3f);

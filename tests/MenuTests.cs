@@ -164,7 +164,7 @@ public class MenuTests
 		Assert.NotSame(game, Scene.game);
 	}
 
-	[Fact] // job 19: HUDTimer counts down, HUDBoard rows, HUDTextInput backspace and Enter sending the text, HUDSprite frames
+	[Fact] // job 19: HUDTimer counts down, HUDSprite frames; after death HUDTextInput (backspace, Enter) sends a name to a HUDBoard row
 	public void HudWidgets()
 	{
 		Play.Start();
@@ -174,22 +174,7 @@ public class MenuTests
 		Play.Frames(90);
 		Assert.Matches(@"^\d\d:\d\d:\d\d$", before);
 		Assert.True(TimeSpan.Parse(timer.text) < TimeSpan.Parse(before), before + " " + timer.text);
-		Scene.board.Clear();
-		Scene.board.AddPlayer("ANNA", "120", false);
-		Scene.board.AddPlayer("BOB", "90", true);
-		Assert.True(Play.Shows("1. ANNA") && Play.Shows("2. BOB"), Play.Text);
-		Assert.Equal(Color.yellow, Object.FindObjectsOfType<TextMesh>().Single(t => t.text == "2. BOB").color);
 		Play.Launch();
-		Scene.textInput.gameObject.SetActive(true);
-		foreach (var s in new[] { "QZ", "X", "\b" })
-		{
-			Input.AddText(s);
-			Play.Frames(1);
-		}
-		Assert.Equal("QZ", Scene.textInput.m_text.text.TrimEnd('|'));
-		Input.AddText("\n");
-		Play.Frames(1);
-		Assert.True(Play.Lines.Contains("QZ") && Play.Shows("WARNING") && !Scene.textInput.gameObject.activeSelf, Play.Text);
 		var cursor = Scene.input.m_cursor;
 		var meshes = new HashSet<Mesh>();
 		Input.SetMousePosition(new Vector3(1200f, 700f, 0f));
@@ -199,6 +184,18 @@ public class MenuTests
 			meshes.Add(cursor.m_meshFilter.mesh);
 		}
 		Assert.True(meshes.SetEquals(new[] { cursor.m_frames[4], cursor.m_frames[5] }), meshes.Count.ToString());
+		Scene.body.m_critical.OnDamage(null, 1000f, 0);
+		Assert.True(Play.Until(() => Scene.textInput.gameObject.activeInHierarchy, 2), Play.Text);
+		foreach (var s in new[] { "QZ", "X", "\b" })
+		{
+			Input.AddText(s);
+			Play.Frames(1);
+		}
+		Assert.Equal("QZ", Scene.textInput.m_text.text.TrimEnd('|'));
+		Input.AddText("\n");
+		Play.Frames(1);
+		Assert.Equal(Color.yellow, Object.FindObjectsOfType<TextMesh>().Single(t => t.text == "1. QZ").color);
+		Assert.False(Scene.textInput.gameObject.activeSelf);
 	}
 
 	[Fact] // rule: InputController cursor (0..2, with its sprite frame), camTarget and zoom options wrap and are kept

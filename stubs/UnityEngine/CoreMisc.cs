@@ -105,13 +105,9 @@ namespace UnityEngine
 		}
 		static void Set(string key, object value) { Load(); s_values[key] = value; Save(); }
 
-		public static bool HasKey(string key) { Load(); return s_values.ContainsKey(key); }
 		public static int GetInt(string key) => GetInt(key, 0);
 		public static int GetInt(string key, int defaultValue) { Load(); return s_values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
 		public static void SetInt(string key, int value) => Set(key, value);
-		public static float GetFloat(string key) => GetFloat(key, 0f);
-		public static float GetFloat(string key, float defaultValue) { Load(); return s_values.TryGetValue(key, out var v) && v is float f ? f : defaultValue; }
-		public static void SetFloat(string key, float value) => Set(key, value);
 		public static string GetString(string key) => GetString(key, "");
 		public static string GetString(string key, string defaultValue) { Load(); return s_values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
 		public static void SetString(string key, string value) => Set(key, value ?? "");
@@ -133,7 +129,6 @@ namespace UnityEngine
 		public static void DrawWireCube(Vector3 center, Vector3 size) { }
 	}
 
-	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }

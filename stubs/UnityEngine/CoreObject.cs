@@ -106,7 +106,6 @@ namespace UnityEngine
 			if (!was && now) StandIn.Activate(this);
 			else if (was && !now) StandIn.Deactivate(this);
 		}
-		public bool CompareTag(string t) => tag == t;
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type)
@@ -168,14 +167,6 @@ namespace UnityEngine
 			foreach (var c in g.m_components) if (!c.m_destroyed && c is T t) l.Add(t);
 			foreach (var ch in g.m_transform.m_children) CollectChildren(ch.m_gameObject, l, inactive, false);
 		}
-
-		public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
-		{
-			if (!StandIn.Send(this, methodName, value, true) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
 	}
 
 	public class Component : Object
@@ -184,7 +175,6 @@ namespace UnityEngine
 		public GameObject gameObject => m_gameObject;
 		public Transform transform => m_gameObject?.m_transform;
 		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-		public bool CompareTag(string t) => m_gameObject.tag == t;
 		public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
 		public T GetComponent<T>() => m_gameObject.GetComponent<T>();
 		public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
@@ -193,9 +183,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive) => m_gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
-		public void SendMessage(string methodName) => m_gameObject.SendMessage(methodName);
-		public void SendMessage(string methodName, object value) => m_gameObject.SendMessage(methodName, value);
-		public void SendMessage(string methodName, object value, SendMessageOptions options) => m_gameObject.SendMessage(methodName, value, options);
 	}
 
 	public class Behaviour : Component

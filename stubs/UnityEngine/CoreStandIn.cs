@@ -45,7 +45,6 @@ namespace UnityEngine
 		public static void Frame(float unscaledDelta)
 		{
 			Input.NextFrame();
-			Time.s_frameCount++;
 			Time.s_unscaledDeltaTime = unscaledDelta;
 			Time.s_unscaledTime += unscaledDelta;
 			double scaled = unscaledDelta * (double)Time.timeScale;
@@ -81,23 +80,14 @@ namespace UnityEngine
 		}
 
 		/// <summary>Calls instance method `name` (any access; one parameter of arg's type, or none when arg is null) on every MonoBehaviour on go.</summary>
-		internal static void Message(GameObject go, string name, object arg) => Send(go, name, arg, false);
-
-		internal static bool Send(GameObject go, string name, object arg, bool allowNoArg)
+		internal static void Message(GameObject go, string name, object arg)
 		{
-			if (Object.IsNull(go)) return false;
-			bool found = false;
+			if (Object.IsNull(go)) return;
 			foreach (var c in go.m_components.ToArray()) {
 				if (!(c is MonoBehaviour mb) || mb.m_destroyed) continue;
 				MethodInfo mi = arg == null ? Find(mb.GetType(), name) : FindOne(mb.GetType(), name, arg.GetType());
-				object[] args = null;
-				if (mi != null && arg != null) args = new[] { arg };
-				else if (mi == null && arg != null && allowNoArg) mi = Find(mb.GetType(), name);
-				if (mi == null) continue;
-				found = true;
-				Run(mb, mi, args);
+				if (mi != null) Run(mb, mi, arg == null ? null : new[] { arg });
 			}
-			return found;
 		}
 
 		/// <summary>Runs action after `seconds` of scaled time (checked after Update), skipped if owner is destroyed.</summary>
@@ -449,20 +439,17 @@ namespace UnityEngine
 	{
 		internal static double s_time, s_deltaTime, s_fixedTime;
 		internal static float s_unscaledTime, s_unscaledDeltaTime;
-		internal static int s_frameCount;
 		static float s_timeScale = 1f, s_fixedDeltaTime = 0.02f;
 
 		public static float time => (float)s_time;
 		public static float deltaTime => (float)s_deltaTime;
 		public static float unscaledTime => s_unscaledTime;
 		public static float unscaledDeltaTime => s_unscaledDeltaTime;
-		public static float fixedTime => (float)s_fixedTime;
-		public static int frameCount => s_frameCount;
 		public static float timeScale { get { return s_timeScale; } set { s_timeScale = Math.Max(0f, value); } }
 		public static float fixedDeltaTime { get { return s_fixedDeltaTime; } set { s_fixedDeltaTime = value; } }
 		internal static void Reset()
 		{
-			s_time = s_deltaTime = s_fixedTime = 0; s_unscaledTime = s_unscaledDeltaTime = 0; s_frameCount = 0;
+			s_time = s_deltaTime = s_fixedTime = 0; s_unscaledTime = s_unscaledDeltaTime = 0;
 			s_timeScale = 1f; s_fixedDeltaTime = 0.02f;
 		}
 	}

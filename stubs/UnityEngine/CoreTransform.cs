@@ -44,7 +44,6 @@ namespace UnityEngine
 
 		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
 		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = Quaternion.Normalize(value); } }
-		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 		public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { m_localRotation = Quaternion.Euler(value); } }
 		public Vector3 position {
 			get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }

@@ -26,10 +26,8 @@ namespace UnityEngine
 
 		public static bool GetButton(string buttonName) { return s_buttons.now.Contains(buttonName); }
 		public static bool GetButtonDown(string buttonName) { return s_buttons.Down(buttonName); }
-		public static bool GetKey(KeyCode key) { return s_keys.now.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_keys.Down(key); }
 		public static float GetAxisRaw(string axisName) { return s_axes.TryGetValue(axisName, out float v) ? v : 0f; }
-		public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
 
 		// Stand-in calls.
 		public static void SetButton(string name, bool held) { s_buttons.Set(name, held); }

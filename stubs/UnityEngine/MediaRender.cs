@@ -9,7 +9,6 @@ namespace UnityEngine
 		Material m_material;
 
 		public Material material { get { return m_material; } set { m_material = value; } }
-		public Material sharedMaterial { get { return m_material; } set { m_material = value; } }
 
 		// World AABB of the MeshFilter's mesh bounds under this transform; a unit box at the position without a mesh.
 		public Bounds bounds
@@ -66,7 +65,6 @@ namespace UnityEngine
 			m_positions[index] = position;
 		}
 
-		public Vector3 GetPosition(int index) { return m_positions[index]; }
 	}
 
 	public class ParticleSystem : Component

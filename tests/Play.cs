@@ -10,6 +10,7 @@ using Xunit;
 static class Play
 {
 	static DayServer.Server s_server;
+	static string s_dir;
 
 	public static DayServer.Server server => s_server;
 
@@ -18,7 +19,13 @@ static class Play
 	{
 		StandIn.Reset();
 		s_server?.Stop();
-		Environment.SetEnvironmentVariable("STANDIN_DIR", keepDir ?? Directory.CreateTempSubdirectory("standin").FullName);
+		if (keepDir == null)
+		{
+			if (s_dir != null)
+				Directory.Delete(s_dir, true);
+			s_dir = Directory.CreateTempSubdirectory("standin").FullName;
+		}
+		Environment.SetEnvironmentVariable("STANDIN_DIR", keepDir ?? s_dir);
 		Environment.SetEnvironmentVariable("STEAM_USER", user);
 		Environment.SetEnvironmentVariable("STEAM_OFF", steamOff ? "1" : null);
 		s_server = DayServer.Server.Start(daySeconds);

@@ -19,8 +19,8 @@ public class HUDElement : MonoBehaviour, ICursorCollider {
 	static HUDElement		s_lastButton	= null;
 	static HUDElement		s_selected		= null;
 	/// <summary>
-	/// Buttons form a static doubly linked list in creation order; it is empty once the first
-	/// button is disabled.
+	/// Buttons form a static doubly linked list in creation order; a disabled end hands its place
+	/// to its neighbour, so the list is empty once its last button is disabled.
 	/// </summary>
 	public static bool		isButtonActive {
 		get { return s_firstButton != null; }

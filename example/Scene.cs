@@ -255,7 +255,7 @@ public static class Scene
 		raptors = MakeWing(wings, "Raptors", false);
 		Raptor(raptors.transform, new Vector3(0f, 0f, 100f));
 		bombers = MakeWing(wings, "Bombers", false);
-		Fighter("BOMBER", bombers.transform, new Vector3(0f, 0f, 110f), 3, 1, 6f, s_enemyBeam, 1, 1f, 3f).m_critical.m_regenMode = Critical.RegenMode.disabled;
+		Fighter("BOMBER", bombers.transform, new Vector3(0f, 0f, 170f), 3, 1, 6f, s_enemyBeam, 1, 1f, 3f).m_critical.m_regenMode = Critical.RegenMode.disabled;
 		miners = MakeWing(wings, "Miners", false);
 		Miner(miners.transform, new Vector3(-20f, 0f, 100f));
 		scorpions = MakeWing(wings, "Scorpions", false);

@@ -12,19 +12,13 @@ public static class Scene
 	public static CamController cam;
 	public static InputController input;
 	public static Music music;
-	public static SoundManager sounds;
-	public static HUDBoard board;
 	public static HUDTextInput textInput;
 	public static Angel player;
 	public static AngelBody body, upgradeBody;
-	public static AngelSection section;
 	public static TriggerEnter beacon;
-	public static TriggerRange zone;
-	public static Wing jets, raptors, bombers, miners, scorpions, carriers;
+	public static Wing jets, miners, carriers;
 	public static WaveSimple firstWave;
 	public static WaveRank rankWave;
-	public static WavesFixed fixedWaves;
-	public static WaveEndless endlessWave;
 
 	static List<GameObject> s_roots;
 	static Transform s_prefabs, s_events;
@@ -77,7 +71,7 @@ public static class Scene
 		input.m_cursor = Sprite(Obj("Cursor", gameGo.transform), 6, false);
 		music = gameGo.AddComponent<Music>();
 		music.m_track = Clip("music", 60f);
-		sounds = gameGo.AddComponent<SoundManager>();
+		var sounds = gameGo.AddComponent<SoundManager>();
 		sounds.m_sounds = new[] { Sound("explosion", 2, 0.8f, 1.2f), Sound("wreck", 1, 0.9f, 1.1f) };
 
 		// HUD on the UI layer: text root above the plane the camera centres on, inactive line templates
@@ -92,7 +86,7 @@ public static class Scene
 		hud.m_textWorld = Obj("TextWorld", hudGo.transform, Vector3.zero, false).AddComponent<TextMesh>();
 		hud.m_audio = hudGo.AddComponent<AudioSource>();
 		hud.m_defaultSound = Clip("select");
-		board = Obj("Board", hudGo.transform, new Vector3(0f, 5f, -20f)).AddComponent<HUDBoard>();
+		var board = Obj("Board", hudGo.transform, new Vector3(0f, 5f, -20f)).AddComponent<HUDBoard>();
 		board.m_root = Obj("Rows", board.transform).transform;
 		board.m_player = Obj("Row", board.transform, Vector3.zero, false);
 		board.m_playerName = Text(board.m_player.transform, "Name", new Vector3(-10f, 0f, 0f), out _);
@@ -208,7 +202,7 @@ public static class Scene
 		booster.m_thrustOnBurn = 30f;
 		booster.m_rotation = booster.m_rotationOnBurn = 0f;
 		booster.m_boostEffect = new ParticleSystem[0];
-		section = Obj("Section", playerGo.transform, new Vector3(0f, 0f, -15f), false).AddComponent<AngelSection>();
+		var section = Obj("Section", playerGo.transform, new Vector3(0f, 0f, -15f), false).AddComponent<AngelSection>();
 		section.m_target = upgradeBody.gameObject;
 		section.m_next = EventObj("Upgraded", 0f, () => gm.OnEvent("upgraded"));
 		section.m_camShake = "upgrade";
@@ -241,7 +235,7 @@ public static class Scene
 		var blades = Obj("Blades", beaconGo.transform, new Vector3(0f, 2f, 0f));
 		Visual(blades, new Vector3(8f, 0.2f, 1f));
 		beaconGo.AddComponent<Fan>().m_fans = new[] { blades.transform };
-		zone = Obj("Zone", world.transform).AddComponent<TriggerRange>();
+		var zone = Obj("Zone", world.transform).AddComponent<TriggerRange>();
 		zone.m_player = player;
 		zone.m_range = 400f;
 		zone.m_rangeSafe = 300f;
@@ -252,13 +246,13 @@ public static class Scene
 		jets = MakeWing(wings, "Jets", false);
 		Jet(jets.transform, new Vector3(-10f, 0f, 80f));
 		Jet(jets.transform, new Vector3(10f, 0f, 80f));
-		raptors = MakeWing(wings, "Raptors", false);
+		var raptors = MakeWing(wings, "Raptors", false);
 		Raptor(raptors.transform, new Vector3(0f, 0f, 100f));
-		bombers = MakeWing(wings, "Bombers", false);
+		var bombers = MakeWing(wings, "Bombers", false);
 		Fighter("BOMBER", bombers.transform, new Vector3(0f, 0f, 170f), 3, 1, 6f, s_enemyBeam, 1, 1f, 3f).m_critical.m_regenMode = Critical.RegenMode.disabled;
 		miners = MakeWing(wings, "Miners", false);
 		Miner(miners.transform, new Vector3(-20f, 0f, 100f));
-		scorpions = MakeWing(wings, "Scorpions", false);
+		var scorpions = MakeWing(wings, "Scorpions", false);
 		Scorpion(scorpions.transform, new Vector3(20f, 0f, 110f));
 		carriers = MakeWing(wings, "Carriers", true);
 		Carrier(carriers.transform, new Vector3(0f, 0f, 120f));
@@ -270,10 +264,10 @@ public static class Scene
 		rankWave = MakeWave<WaveRank>(waves, "WaveRank", Wave.FireTarget.waitForClear, 10f);
 		rankWave.m_wings = new[] { bombers, miners };
 		rankWave.m_scoreLimit = 20;
-		fixedWaves = MakeWave<WavesFixed>(waves, "WavesFixed", Wave.FireTarget.waitForBoth, 15f);
+		var fixedWaves = MakeWave<WavesFixed>(waves, "WavesFixed", Wave.FireTarget.waitForBoth, 15f);
 		fixedWaves.m_waveScore = new[] { 10, 30 };
 		fixedWaves.m_wings = new[] { Pick(jets, 3), Pick(raptors, 2), Pick(scorpions, 1), Pick(carriers, 1) };
-		endlessWave = MakeWave<WaveEndless>(waves, "WaveEndless", Wave.FireTarget.waitForBoth, 10f);
+		var endlessWave = MakeWave<WaveEndless>(waves, "WaveEndless", Wave.FireTarget.waitForBoth, 10f);
 		endlessWave.m_nextWing = jets;
 		endlessWave.m_scoreIncrease = 2;
 		endlessWave.m_maxWaveScore = 20;

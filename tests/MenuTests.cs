@@ -26,8 +26,7 @@ public class MenuTests
 	{
 		var e = Object.FindObjectsOfType<HUDElement>().First(h => h.text.StartsWith(text));
 		Assert.True(Play.Until(() => e.GetComponent<BoxCollider>() != null, 3), text);
-		var v = Camera.main.WorldToViewportPoint(e.transform.position);
-		Input.SetMousePosition(new Vector3(v.x * Screen.width, v.y * Screen.height, 0f));
+		Play.Aim(e.transform.position);
 		Play.Frames(2);
 	}
 

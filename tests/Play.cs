@@ -91,6 +91,13 @@ static class Play
 		}
 	}
 
+	/// <summary>Moves the mouse onto the screen point where the camera sees a world position.</summary>
+	public static void Aim(Vector3 world)
+	{
+		var v = Camera.main.WorldToViewportPoint(world);
+		Input.SetMousePosition(new Vector3(v.x * UnityEngine.Screen.width, v.y * UnityEngine.Screen.height, 0f));
+	}
+
 	/// <summary>Presses and releases a button or key (one frame held, one frame up).</summary>
 	public static void Press(string input)
 	{

@@ -9,15 +9,9 @@ public class PlayTests
 
 	static AIAngel[] Units(string label) => All<AIAngel>().Where(u => u.m_label == label).ToArray();
 
-	static void Aim(Vector3 p)
-	{
-		var v = Camera.main.WorldToViewportPoint(p);
-		Input.SetMousePosition(new Vector3(v.x * Screen.width, v.y * Screen.height, 0f));
-	}
-
 	static bool ShootAt(AIAngel unit, Func<bool> done, float seconds = 4f)
 	{
-		return Play.Until(() => { Aim(unit.m_critical.GetCenter()); return done(); }, seconds, "shoot");
+		return Play.Until(() => { Play.Aim(unit.m_critical.GetCenter()); return done(); }, seconds, "shoot");
 	}
 
 	static AIAngel[] Run(string label, int count)
@@ -41,7 +35,7 @@ public class PlayTests
 		Assert.True(Camera.main.transform.position.x > cam.x + 3f, "camera stayed");
 		Assert.True(Scene.input.m_cursor.active && (Scene.input.m_cursor.transform.position - p.position - p.aimDir * 40f).magnitude < 1f);
 		var target = p.position + new Vector3(-30f, 0f, 30f);
-		Aim(target);
+		Play.Aim(target);
 		Play.Frames(1);
 		Assert.True(InputController.mouseActive && (Scene.input.m_cursor.transform.position - target).magnitude < 1f);
 		Play.Seconds(2f, "thrust");

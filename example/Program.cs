@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
 	static readonly string[] s_buttons = { "thrust", "shoot", "escape", "restart" };
 
@@ -61,7 +61,7 @@ static class Program
 	}
 
 	/// <summary>Holds (or, after the line's time, lets go of) one input word.</summary>
-	static void Apply(string input, bool held)
+	public static void Apply(string input, bool held)
 	{
 		int sep = input.IndexOf('=');
 		string name = sep < 0 ? input : input.Substring(0, sep), value = sep < 0 ? string.Empty : input.Substring(sep + 1);

@@ -80,15 +80,7 @@ static class Play
 	static void Hold(string[] inputs, bool held)
 	{
 		foreach (var input in inputs)
-		{
-			int sep = input.IndexOf('=');
-			if (sep > 0)
-				Input.SetAxis(input.Substring(0, sep), held ? float.Parse(input.Substring(sep + 1), System.Globalization.CultureInfo.InvariantCulture) : 0f);
-			else if (Enum.TryParse(input, out KeyCode key))
-				Input.SetKey(key, held);
-			else
-				Input.SetButton(input, held);
-		}
+			Program.Apply(input, held);
 	}
 
 	/// <summary>Moves the mouse onto the screen point where the camera sees a world position.</summary>

@@ -269,6 +269,9 @@ public static class Scene
 		fixedWaves.m_wings = new[] { Pick(jets, 3), Pick(raptors, 2), Pick(scorpions, 1), Pick(carriers, 1) };
 		var endlessWave = MakeWave<WaveEndless>(waves, "WaveEndless", Wave.FireTarget.waitForBoth, 10f);
 		endlessWave.m_nextWing = jets;
+		jets.m_next = raptors;
+		raptors.m_next = scorpions;
+		scorpions.m_next = jets;
 		endlessWave.m_scoreIncrease = 2;
 		endlessWave.m_maxWaveScore = 20;
 		endlessWave.m_count = new WaveEndless.WaveCount[labels.Length];

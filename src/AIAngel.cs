@@ -207,9 +207,9 @@ public class AIAngel : BaseUnit
         }
         else
         {
-            // With no living target, the state becomes aim and the target is dropped. The next
-            // tick then takes the targeted branch only if something has assigned a new target.
-            m_action = Action.aim;
+            // With no living target, the state becomes reach and the target is dropped. A target
+            // assigned later is engaged only after the range and cone check.
+            m_action = Action.reach;
             m_nextAction = Time.time + 0.25f;
             m_target = null;
         }

@@ -203,8 +203,8 @@ public class Angel : BaseUnit
 
 		Vector3 localMoveAt;
 
-		// Requires a current body; it is dereferenced without a null check.
-		if (m_currentBody.m_transOverride)
+		// Without a current body the move falls back to the aim, as with no override.
+		if (m_currentBody && m_currentBody.m_transOverride)
 			localMoveAt = transform.InverseTransformDirection(moveAt);
 		else localMoveAt = hasMoveAt ? transform.InverseTransformDirection(moveAt) : (hasAimAt ? transform.InverseTransformVector(aimAt - position) : Vector3.zero);
 

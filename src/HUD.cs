@@ -137,7 +137,7 @@ public class HUD : MonoBehaviour {
 		if(s_active.m_offset * s_active.m_offset < 0.001f) {
 			return;
 		}
-		s_active.m_offset += count * s_active.m_newLineOffset;
+		s_active.m_offset -= count * s_active.m_newLineOffset;
 		s_active.m_nextDelay += s_active.m_newLineDelay;
 	}
 

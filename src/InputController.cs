@@ -223,9 +223,10 @@ public class InputController : MonoBehaviour
 			m_cursorPos = newTarget;
 		}
 		else if ( thrusting ) {
-			// Thrust outside a running game starts it; unit is not checked for null here.
+			// Thrust outside a running game starts it; without a client unit there is nothing to steer.
 			GameManager.StartGame();
-			unit.OnInput(Vector3.zero,thrustDir,thrusting,firing);
+			if ( unit )
+				unit.OnInput(Vector3.zero,thrustDir,thrusting,firing);
 		}
 
 		m_wasFire = firing;

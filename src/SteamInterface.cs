@@ -213,7 +213,8 @@ public class SteamInterface : MonoBehaviour
 	void NumberOfCurrentPlayers (NumberOfCurrentPlayers_t pCallback, bool bIOFailure)
 	{
 		Debug.Log("[" + 1107 + " - NumberOfCurrentPlayers] - " + pCallback.m_bSuccess + " -- " + pCallback.m_cPlayers);
-		m_activePlayers = pCallback.m_cPlayers;
+		if (pCallback.m_bSuccess != 0 && !bIOFailure)
+			m_activePlayers = pCallback.m_cPlayers;
 	}
 
 	void LeaderboardFindResult (LeaderboardFindResult_t pCallback, bool bIOFailure)
@@ -267,7 +268,7 @@ public class SteamInterface : MonoBehaviour
 				{
 					score.position = data.m_nGlobalRank;
 					score.score = data.m_nScore;
-					score.detailsCount = data.m_cDetails;
+					score.detailsCount = Mathf.Min(data.m_cDetails, score.details.Length);
 					score.playerID = (ulong)data.m_steamIDUser.m_SteamID;
 					m_scores.Add(score);
 
@@ -467,14 +468,13 @@ public class SteamInterface : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Unlike the other accessors, this reads s_me without a null check. Before initialization the
-	/// user ID is 0.
+	/// Returns null before any SteamInterface exists. Before initialization the user ID is 0.
 	/// </summary>
 	static public Score GetScoreUser ()
 	{
 		ulong userID = GetUserID();
 
-		for (int i = 0, imax = s_me.m_scores.Count; i < imax; ++i)
+		for (int i = 0, imax = s_me ? s_me.m_scores.Count : 0; i < imax; ++i)
 		{
 			Score score = s_me.m_scores[i];
 			if (score.playerID == userID) return score;

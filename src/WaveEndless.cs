@@ -68,8 +68,8 @@ public class WaveEndless : Wave
 		// except the first wing, which is always taken.
 		int scoreLeft = Mathf.Min(m_score, m_maxWaveScore);
 
-		// The loop only advances if the wing changes m_nextWing itself; a wing with score below 1
-		// stops it.
+		// Walks the chain of wings through Wing.m_next; a wing with score below 1 stops it, and the
+		// wing not paid for is the first of the next wave.
 		while (m_nextWing)
 		{
 			int score = m_nextWing.score;
@@ -88,6 +88,7 @@ public class WaveEndless : Wave
 				Count(m_nextWing.GetUnitLabel(i));
 
 			wingsSpawned++;
+			m_nextWing = m_nextWing.m_next;
 		}
 
 		// Increments the shared waveID first; with m_scoreIncrease 1, wave 3 adds 3 to the budget.

@@ -8,6 +8,7 @@ public class Wing : MonoBehaviour
 {
 	public bool m_spawnAtCenter;
 	public int m_score;
+	public Wing m_next;
 	public BaseUnit[] m_units = new BaseUnit[0];
 
 	public int units

@@ -50,7 +50,13 @@ public class DayTests
 	{
 		Start("eve");
 		Wave.waveID = 5;
+		typeof(BaseUnit).GetField("s_client", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		var errors = new StringWriter();
+		var stderr = System.Console.Error;
+		System.Console.SetError(errors);
 		Play.Launch();
+		System.Console.SetError(stderr);
+		Assert.Equal("", errors.ToString());
 		Assert.Equal(0, Wave.waveID);
 		Assert.True(Scene.firstWave.gameObject.activeSelf);
 		Assert.False(Scene.upgradeBody.gameObject.activeSelf);

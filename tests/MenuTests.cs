@@ -57,6 +57,9 @@ public class MenuTests
 		Step();
 		Play.Press("shoot");
 		Assert.True(Play.Shows("REBIND AXES"), Play.Text);
+		var root = Scene.hud.m_textRoot;
+		for (int i = 1; i < root.childCount; i++)
+			Assert.True(root.GetChild(i).localPosition.z <= root.GetChild(i - 1).localPosition.z - root.GetChild(i - 1).GetComponent<HUDElement>().height + 0.01f, "line " + i + " overlaps");
 		Click("MENU");
 		Assert.True(Play.Shows("RESUME [ESC]"), Play.Text);
 		Play.Press("escape");

@@ -40,6 +40,9 @@ public class PlayTests
 		Assert.True(InputController.mouseActive && (Scene.input.m_cursor.transform.position - target).magnitude < 1f);
 		Play.Seconds(2f, "thrust");
 		Assert.True(p.forward.x < -0.3f, p.forward.ToString());
+		p.BodyEnabled(null);
+		p.OnInput(target, Vector3.zero, true, false);
+		Assert.True((p.aimPos - target).magnitude < 1f, "input without a body");
 	}
 
 	// Job 8: the player's bullets hit a jet's critical (accuracy counted); a miner's mine detonates on the player.
@@ -100,6 +103,11 @@ public class PlayTests
 		jets[0].m_critical.OnDamage(Scene.player, 1f, 0);
 		Assert.True(jets[0].m_critical.m_health < 2f && jets[1].m_critical.m_health == 2f);
 		Assert.Equal(2f, Scene.jets.GetComponentInChildren<Critical>(true).m_health);
+		var endless = Scene.rankWave.m_target.GetComponent<Wave>().m_target.GetComponent<WaveEndless>();
+		endless.m_inheritScore = false;
+		endless.m_score = 20;
+		endless.gameObject.SetActive(true);
+		Assert.True(Play.Until(() => Play.Shows("2 SCORPIONS"), 2f) && Play.Shows("6 JETS") && Play.Shows("2 RAPTORS"), Play.Text);
 	}
 
 	// Job 12: jets take off, close in and hit the player; the carrier's elevator launches a jet on its animation event, then refills.
@@ -115,6 +123,13 @@ public class PlayTests
 		Assert.Contains(Units("JET"), j => (j.position - lift.transform.position).magnitude < 3f);
 		Assert.True(Play.Until(() => Scene.body.m_critical.m_health < 30f, 5f), "player not hit");
 		Assert.True(Play.Until(() => dummy.activeSelf, 3f), "no refill");
+		var jet = Run("JET", 2)[0];
+		jet.m_target = null;
+		jet.m_engageRange = 0f;
+		Play.Seconds(1.5f);
+		jet.m_target = Scene.player;
+		Play.Seconds(1f);
+		Assert.False(jet.hasFired, "fired out of range");
 	}
 
 	// Job 13: scoring counts down "UPGRADE IN", then "UPGRADING", the section brings the new body (hull, mass) and "UPGRADED".

@@ -54,8 +54,8 @@ public class DayTests
 		var errors = new StringWriter();
 		var stderr = System.Console.Error;
 		System.Console.SetError(errors);
-		Play.Launch();
-		System.Console.SetError(stderr);
+		try { Play.Launch(); }
+		finally { System.Console.SetError(stderr); }
 		Assert.Equal("", errors.ToString());
 		Assert.Equal(0, Wave.waveID);
 		Assert.True(Scene.firstWave.gameObject.activeSelf);

@@ -226,8 +226,8 @@ public class BaseUnit : MonoBehaviour
             if (unit.m_factionID == m_factionID || unit.m_factionID < 0 || unit.isDead)
                 continue;
             // Squared distance from the given point.
-            var busy = (unit.position - from).sqrMagnitude;
-            if (busy < shortest) { shortest = busy; closest = unit; }
+            var sqrDist = (unit.position - from).sqrMagnitude;
+            if (sqrDist < shortest) { shortest = sqrDist; closest = unit; }
         }
 
         return closest;
@@ -251,8 +251,8 @@ public class BaseUnit : MonoBehaviour
             var unit = units[index];
             if (unit.m_factionID != m_factionID && unit.m_factionID > -1 && unit.isAlive)
             {
-                var busy = (unit.position - from).sqrMagnitude;
-                if (busy < shortest)
+                var sqrDist = (unit.position - from).sqrMagnitude;
+                if (sqrDist < shortest)
                     return unit;
             }
             // Wraps the index back to zero past the end of the array.
@@ -278,16 +278,16 @@ public class BaseUnit : MonoBehaviour
             // Bosses negate scores, so they prefer low-score enemies; with bestScore starting at 0
             // they only pick enemies scoring zero or less, nearest first.
             var score = m_isBoss ? -unit.m_score : unit.m_score;
-            var busy = (unit.position - position).sqrMagnitude;
+            var sqrDist = (unit.position - position).sqrMagnitude;
             if (score > bestScore)
             {
                 bestScore = score;
-                nearest = busy;
+                nearest = sqrDist;
                 best = unit;
             }
-            else if (score == bestScore && busy < nearest)
+            else if (score == bestScore && sqrDist < nearest)
             {
-                nearest = busy;
+                nearest = sqrDist;
                 best = unit;
             }
         }

@@ -790,18 +790,18 @@ public class GameManager : MonoBehaviour {
 			// Shows up to m_achievementsPerSession queued entries in random order, removing each
 			// one as it is shown.
 			while (m_achievements.Count > 0 && _maxAchievements > 0) {
-				int _next = Random.Range(0, m_achievements.Count);
-				Achievement _next2 = m_achievements[_next];
+				int _index = Random.Range(0, m_achievements.Count);
+				Achievement _achievement = m_achievements[_index];
 
-				HUD.Print(string.Format("> {1} [{2} / {3}]", SteamInterface.GetAchievementName(_next2.name), SteamInterface.GetAchievementDesc(_next2.name), _next2.progress, _next2.target).ToUpper());
+				HUD.Print(string.Format("> {1} [{2} / {3}]", SteamInterface.GetAchievementName(_achievement.name), SteamInterface.GetAchievementDesc(_achievement.name), _achievement.progress, _achievement.target).ToUpper());
 				// Sends a Steam progress popup for at most one entry per run. Single-run goals are
 				// skipped, as is the one notified last time.
-				if (_firstAchievement > 0 && !_next2.singleRun && _next2.name != s_lastAchievementNotified) {
-					SteamInterface.SetAchievementProgress(_next2.name, _next2.progress, _next2.target);
+				if (_firstAchievement > 0 && !_achievement.singleRun && _achievement.name != s_lastAchievementNotified) {
+					SteamInterface.SetAchievementProgress(_achievement.name, _achievement.progress, _achievement.target);
 					_firstAchievement = 0;
-					s_lastAchievementNotified = _next2.name;
+					s_lastAchievementNotified = _achievement.name;
 				}
-				m_achievements.RemoveAt(_next);
+				m_achievements.RemoveAt(_index);
 
 				_completed++;
 				_maxAchievements--;
@@ -934,11 +934,11 @@ public class GameManager : MonoBehaviour {
 		}
 
 		// show leaderboard (show own and nearby)
-		bool _isRanking = SteamInterface.leaderboardName == m_dayID.ToString("day0");
+		bool _isToday = SteamInterface.leaderboardName == m_dayID.ToString("day0");
 		int _scoreCount = SteamInterface.scores;
 		if (_scoreCount > 0) {
 			HUD.NewLine();
-			bool _isLastDay = SteamInterface.leaderboardName == "ranking";
+			bool _isRanking = SteamInterface.leaderboardName == "ranking";
 			int _now = systemTime;
 			ulong _userID = SteamInterface.GetUserID();
 
@@ -951,7 +951,7 @@ public class GameManager : MonoBehaviour {
 				if (!_scoreText)
 					continue;
 
-				if (_isLastDay) {
+				if (_isRanking) {
 					_scoreText.textB = _score.score.ToString("RANK 0");
 
 					int _days = _score.GetDetail(0);
@@ -968,7 +968,7 @@ public class GameManager : MonoBehaviour {
 				if (_score.playerID == _userID) {
 					_scoreText.SetTextMaterial(m_playerClientText);
 					_scoreText.SetPlateMaterial(m_playerClientPlate);
-				} else if (!_isRanking || _lastSeen + PLAYER_ACTIVE_MINS * 60 > _now) {
+				} else if (!_isToday || _lastSeen + PLAYER_ACTIVE_MINS * 60 > _now) {
 					_scoreText.SetPlateMaterial(m_playerActivePlate);
 				}
 			}
@@ -986,7 +986,7 @@ public class GameManager : MonoBehaviour {
 		}
 
 		// print player ranking
-		if (!_isRanking) {
+		if (!_isToday) {
 			int _playerRank = SteamInterface.GetStat("rank");
 
 			HUD.NewLine();
@@ -1010,11 +1010,11 @@ public class GameManager : MonoBehaviour {
 		if (_seconds > 0 && m_dayID != 0) {
 			HUD.NewLine();
 			HUD.Print("NEW DAY AND RANK UPGRADE IN");
-			HUDElement _textB = HUD.PrintBig(string.Empty);
-			if (_textB) {
-				HUDTimer _timer = _textB.gameObject.AddComponent<HUDTimer>();
+			HUDElement _clock = HUD.PrintBig(string.Empty);
+			if (_clock) {
+				HUDTimer _timer = _clock.gameObject.AddComponent<HUDTimer>();
 				if (_timer) {
-					_timer.m_text = _textB.m_text;
+					_timer.m_text = _clock.m_text;
 					// The timer counts in unscaled time, so it keeps running while the game is
 					// frozen.
 					_timer.m_endTime = Time.unscaledTime + _seconds;
@@ -1345,8 +1345,8 @@ public class GameManager : MonoBehaviour {
 		HUD.Clear();
 		HUD.Fade(m_comboTime);
 		HUD.Print("UPGRADED");
-		var texte = label.ToUpper() + " " + PrintShipLevel(BaseUnit.client ? BaseUnit.client.upgraded : 0);
-		HUDElement _value = HUD.PrintBig(texte);
+		string _text = label.ToUpper() + " " + PrintShipLevel(BaseUnit.client ? BaseUnit.client.upgraded : 0);
+		HUD.PrintBig(_text);
 	}
 
 	public static int RandomRange(int min, int max) {

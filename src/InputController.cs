@@ -60,11 +60,11 @@ public class InputController : MonoBehaviour
 		RuntimePlatform platform = Application.platform;
 		// On the OSX platforms the right stick defaults to axes 3 and 4, elsewhere to 4 and 5;
 		// saved bindings override both.
-		bool desktop = platform == RuntimePlatform.OSXDashboardPlayer || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.OSXPlayer;
+		bool osx = platform == RuntimePlatform.OSXDashboardPlayer || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.OSXPlayer;
 		m_joyThrustH = PlayerPrefs.GetString("joyThrustH","joyAxisX");
 		m_joyThrustV = PlayerPrefs.GetString("joyThrustV","joyAxisY");
-		m_joyFireH = PlayerPrefs.GetString("joyFireH",desktop?"joyAxis3":"joyAxis4");
-		m_joyFireV = PlayerPrefs.GetString("joyFireV",desktop?"joyAxis4":"joyAxis5");
+		m_joyFireH = PlayerPrefs.GetString("joyFireH",osx?"joyAxis3":"joyAxis4");
+		m_joyFireV = PlayerPrefs.GetString("joyFireV",osx?"joyAxis4":"joyAxis5");
 		s_gamepad = PlayerPrefs.GetInt("gamepad",1) != 0;
 		s_cursor = PlayerPrefs.GetInt("cursor",2);
 		if ( m_cursor )
@@ -116,14 +116,14 @@ public class InputController : MonoBehaviour
 		if ( fire > 0.001f )
 			fireDir /= fire;
 		// Any stick deflection is taken as gamepad use and, in game, turns mouse mode off below.
-		bool thrustMouse = stick.sqrMagnitude > 0.001f || stickFire.sqrMagnitude > 0.001f;
+		bool stickActive = stick.sqrMagnitude > 0.001f || stickFire.sqrMagnitude > 0.001f;
 		bool firing = fire > 0.67f || Input.GetButton("shoot");
 		bool thrustDirect = Input.GetButton("thrust");
 		// Stick thrust only counts above 0.67 and when pointing ahead of the unit; the thrust
 		// button always counts.
 		bool thrusting = thrustDirect || (thrust > 0.67f && unit && Vector3.Dot(thrustDir,unit.transform.forward) > 0f);
 
-		if ( thrustMouse && game )
+		if ( stickActive && game )
 			m_mouseActive = false;
 		else {
 			// Mouse mode resumes only after the pointer actually moves, so a resting mouse does

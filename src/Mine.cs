@@ -64,8 +64,8 @@ public class Mine : BaseProjectile, IDamageable
 		BaseUnit hitUnit = hit == null ? null : hit.GetAsUnit();
 		// With friendly damage any unit but the shooter counts, otherwise only other factions;
 		// non-unit hits never detonate.
-		bool valident = m_friendlyDamage ? (hitUnit && hitUnit != m_shooter) : (hitUnit && hitUnit.m_factionID != m_shooter.m_factionID);
-		if ( valident ) {
+		bool validHit = m_friendlyDamage ? (hitUnit && hitUnit != m_shooter) : (hitUnit && hitUnit.m_factionID != m_shooter.m_factionID);
+		if ( validHit ) {
 			ContactPoint cont = collision.contacts[0];
 			Impact(collision.rigidbody,cont.point,cont.normal,hit);
 		}

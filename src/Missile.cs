@@ -53,8 +53,8 @@ public class Missile : BaseProjectile, IDamageable
 		}
 
 		// 0 at launch, 1 at expiry; drives both the speed and turn-rate curves.
-		float lifeLeft = m_lifetime > 0.001f ? Mathf.Clamp01(1f - (m_expire-Time.time)/m_lifetime) : 0f;
-		float accel = m_accel.Evaluate(lifeLeft);
+		float lifeSpent = m_lifetime > 0.001f ? Mathf.Clamp01(1f - (m_expire-Time.time)/m_lifetime) : 0f;
+		float accel = m_accel.Evaluate(lifeSpent);
 		float speed = Mathf.Lerp(m_speed,m_speedFinal,accel);
 		m_lastRayPos = pos;
 		tr.position = pos + tr.forward * (speed*dt);

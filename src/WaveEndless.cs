@@ -100,9 +100,9 @@ public class WaveEndless : Wave
 		HUD.Print("NEW WAVE");
 		for (int i = 0, imax = m_count.Length; i < imax; ++i)
 		{
-			var wave = m_count[i];
-			var label = wave.label;
-			int labelCount = wave.count;
+			var waveCount = m_count[i];
+			var label = waveCount.label;
+			int labelCount = waveCount.count;
 			if (labelCount < 1)
 				continue;
 

@@ -49,11 +49,11 @@ public class Wing : MonoBehaviour
 	void OnEnable ()
 	{
 		var player = ClientControls.clientUnit;
-		var wing = player ? player.transform : transform;
-		var position = m_spawnAtCenter ? Vector3.zero : wing.position;
+		var origin = player ? player.transform : transform;
+		var position = m_spawnAtCenter ? Vector3.zero : origin.position;
 		// At the center the wing faces away from the player; units are placed by their template
 		// positions rotated into this frame.
-		var forward = m_spawnAtCenter ? -wing.position.normalized : wing.forward;
+		var forward = m_spawnAtCenter ? -origin.position.normalized : origin.forward;
 
 		position.y = 0f;
 		forward.y = 0f;

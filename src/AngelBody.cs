@@ -158,15 +158,13 @@ public class AngelBody : MonoBehaviour
 
 	public void OnScore (int scored, int scoredRaw)
 	{
-		int count = scoredRaw;
-
 		if (m_scoreLeftToUpgrade > 0)
 		{
-			if ((m_scoreLeftToUpgrade -= count) > 0)
+			if ((m_scoreLeftToUpgrade -= scoredRaw) > 0)
 			{
 				// Shows the remaining count when 5 or fewer are left, after 5 points since the
 				// last notice, or while text is already showing.
-				if (m_scoreLeftToUpgrade <= 5 || ((s_notifyUpgrade += count) >= 5 || ClientControls.textTimeLeft > 0.001f))
+				if (m_scoreLeftToUpgrade <= 5 || ((s_notifyUpgrade += scoredRaw) >= 5 || ClientControls.textTimeLeft > 0.001f))
 				{
 					ClientControls.ShowText(m_scoreLeftToUpgrade.ToString("0"), "UPGRADE IN");
 					s_notifyUpgrade = 0;

@@ -51,7 +51,7 @@ public class Critical : MonoBehaviour, IDamageable
 		{
 			// Health is rounded first, so 9.6 counts as 10 and is not critical with the default
 			// limit of 10.
-			return Mathf.Round(m_health) < (float)m_criticalLimit;
+			return Mathf.Round(m_health) < m_criticalLimit;
 		}
 	}
 

@@ -784,7 +784,6 @@ public class GameManager : MonoBehaviour {
 			HUD.NewLine();
 			HUD.Print("CHALLENGES");
 
-			int _completed = 0;
 			int _maxAchievements = m_achievementsPerSession;
 			int _firstAchievement = 1;
 			// Shows up to m_achievementsPerSession queued entries in random order, removing each
@@ -803,7 +802,6 @@ public class GameManager : MonoBehaviour {
 				}
 				m_achievements.RemoveAt(_index);
 
-				_completed++;
 				_maxAchievements--;
 			}
 		}

@@ -49,7 +49,7 @@ public class InputController : MonoBehaviour
 			m_cursorColliderI.OnCursorHit(false);
 		// The collider is stored even when it has no ICursorCollider, so the early return still
 		// skips repeat work.
-		m_cursorColliderI = collider ? collider.GetComponent<ICursorCollider>() as ICursorCollider : null;
+		m_cursorColliderI = collider ? collider.GetComponent<ICursorCollider>() : null;
 		if ( m_cursorColliderI != null )
 			m_cursorColliderI.OnCursorHit(true);
 		m_cursorCollider = collider;

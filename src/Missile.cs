@@ -81,8 +81,7 @@ public class Missile : BaseProjectile, IDamageable
 		m_lastRayPos = transform.position;
 		// Speed upgrade raises launch speed only, scaled by the shooter's upgrade level.
 		if ( m_speedUpgrade > 0.001f && m_shooter ) {
-			float f = m_shooter.upgraded * m_speedUpgrade;
-			m_speed += f;
+			m_speed += m_shooter.upgraded * m_speedUpgrade;
 		}
 	}
 	public override void OnExpiration () {

@@ -269,7 +269,7 @@ public class SteamInterface : MonoBehaviour
 					score.position = data.m_nGlobalRank;
 					score.score = data.m_nScore;
 					score.detailsCount = Mathf.Min(data.m_cDetails, score.details.Length);
-					score.playerID = (ulong)data.m_steamIDUser.m_SteamID;
+					score.playerID = data.m_steamIDUser.m_SteamID;
 					m_scores.Add(score);
 
 					// Asks Steam to fetch name-only persona data, so GetUserName(ulong) can
@@ -378,7 +378,7 @@ public class SteamInterface : MonoBehaviour
 
 	static public ulong GetUserID ()
 	{
-		return initialized ? (ulong)SteamUser.GetSteamID().m_SteamID : (ulong)0;
+		return initialized ? SteamUser.GetSteamID().m_SteamID : 0;
 	}
 
 	static public string GetUserName ()

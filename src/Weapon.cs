@@ -108,8 +108,7 @@ public class Weapon : MonoBehaviour
 	{
 		get
 		{
-			bool ready = m_nextShot < 1e-3f;
-			return ready;
+			return m_nextShot < 1e-3f;
 		}
 	}
 

@@ -214,7 +214,7 @@ public class Angel : BaseUnit
 		{
 			localMoveAt /= magnitude;
 			// Angle normalised to -1..1 where 1 is straight behind.
-			float angle = Mathf.Atan2(localMoveAt.x, localMoveAt.z) / 3.1415927f;
+			float angle = Mathf.Atan2(localMoveAt.x, localMoveAt.z) / Mathf.PI;
 			// Beyond a quarter turn (0.25 squared is 0.0625) steer at full lock; inside it
 			// steering is proportional, scaled by angularDrag.
 			m_steer = Mathf.Clamp(angle * angle > 0.0625f ? Mathf.Sign(angle) : (angle * angularDrag), -1f, 1f);

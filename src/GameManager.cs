@@ -40,8 +40,7 @@ public class GameManager : MonoBehaviour {
 	/// </summary>
 	private const int PLAYER_ACTIVE_MINS = 30;
 	/// <summary>
-	/// Seconds to wait for the server when no usable cached day exists. It is also reused in Update
-	/// as the rate for easing time scale toward zero.
+	/// Seconds to wait for the server when no usable cached day exists.
 	/// </summary>
 	private const float SERVER_TIMEOUT = 10.0f;
 
@@ -266,7 +265,7 @@ public class GameManager : MonoBehaviour {
 			}
 
 			float _interpolation = Mathf.Lerp(0.02f, 0.0f, Mathf.Pow(1 - m_freezeTime, 2));
-			float _newTimeScale = Mathf.Lerp(Time.timeScale, _interpolation, Time.unscaledDeltaTime * SERVER_TIMEOUT);
+			float _newTimeScale = Mathf.Lerp(Time.timeScale, _interpolation, Time.unscaledDeltaTime * 10.0f);
 			Time.timeScale = _newTimeScale;
 			// Snaps to exactly 0, because the lerp alone only approaches zero.
 			if (_newTimeScale < 0.001f)

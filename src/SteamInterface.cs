@@ -427,7 +427,7 @@ public class SteamInterface : MonoBehaviour
 
 	static public void SetAchievement (string name)
 	{
-		// Skips boards whose achievement is already unlocked, so the call is not repeated.
+		// Skips an achievement that is already unlocked, so the call is not repeated.
 		if (initialized && !GetAchievement(name))
 		{
 			SteamUserStats.SetAchievement(name);

@@ -23,7 +23,7 @@ public class DayTests
 
 	static void Wait() => Assert.True(Play.Until(() => !SteamInterface.IsBusy(), 5));
 
-	// Job 1: the day comes from the server; runs of two users on today's board are listed by score with names at the next start.
+	// the day comes from the server; runs of two users on today's board are listed by score with names at the next start.
 	[Fact]
 	public void StartScreen()
 	{
@@ -44,7 +44,7 @@ public class DayTests
 		Assert.True(bob >= 0 && ann > bob, Play.Text);
 	}
 
-	// Job 6: thrust starts the run: day-seeded table, waves reset, easy start, takeoff hint; "battleship" gives the hard start.
+	// thrust starts the run: day-seeded table, waves reset, easy start, takeoff hint; "battleship" gives the hard start.
 	[Fact]
 	public void Launch()
 	{
@@ -70,7 +70,7 @@ public class DayTests
 		Assert.True(Scene.firstWave.gameObject.activeSelf && Scene.upgradeBody.gameObject.activeSelf);
 	}
 
-	// Job 14: "DAY OVER" ends the run, the summary shows, the score is on the day's board; RESTART reloads and the new day grants the rank.
+	// "DAY OVER" ends the run, the summary shows, the score is on the day's board; RESTART reloads and the new day grants the rank.
 	[Fact]
 	public void EndOfRun()
 	{
@@ -93,7 +93,7 @@ public class DayTests
 		Assert.Equal(100, SteamInterface.GetScore(0).score);
 	}
 
-	// Job 20: stats add/reset/upload, achievements, board create/upload/download around the user, user names.
+	// stats add/reset/upload, achievements, board create/upload/download around the user, user names.
 	[Fact]
 	public void SteamCalls()
 	{

@@ -42,7 +42,7 @@ public class MenuTests
 		Play.Frames(1);
 	}
 
-	[Fact] // job 2: escape opens the menu of fresh lines; keyboardY steps once per push; shoot clicks on its press edge; hovering selects
+	[Fact] // escape opens the menu of fresh lines; keyboardY steps once per push; shoot clicks on its press edge; hovering selects
 	public void Menu()
 	{
 		Play.Start();
@@ -66,7 +66,7 @@ public class MenuTests
 		Assert.True(GameManager.isActive && !Play.Shows("RESUME"), Play.Text);
 	}
 
-	[Fact] // job 3: resolution, vsync and quality buttons show, apply and keep their new value for the next start
+	[Fact] // resolution, vsync and quality buttons show, apply and keep their new value for the next start
 	public void Options()
 	{
 		Play.Start();
@@ -84,7 +84,7 @@ public class MenuTests
 		Assert.True(Play.Shows("RESOLUTION:854x480") && Play.Shows("VSYNC:OFF") && Play.Shows("Fastest"), Play.Text);
 	}
 
-	[Fact] // job 4: gamepad and gamepad cursor toggles, rebinding an axis by moving it, escape keeps the old axis, all kept
+	[Fact] // gamepad and gamepad cursor toggles, rebinding an axis by moving it, escape keeps the old axis, all kept
 	public void Controls()
 	{
 		Play.Start();
@@ -114,7 +114,7 @@ public class MenuTests
 		Assert.Equal("GAMEPAD:DISABLED GAMEPAD CURSOR:OFF", InputController.GetGamepad() + " " + InputController.GetShowCursor());
 	}
 
-	[Fact] // job 5: the credits screen from the menu, and its button back to the menu
+	[Fact] // the credits screen from the menu, and its button back to the menu
 	public void Credits()
 	{
 		Play.Start();
@@ -125,7 +125,7 @@ public class MenuTests
 		Assert.True(Play.Shows("RESUME [ESC]") && !Play.Shows("SPECIAL THANKS"), Play.Text);
 	}
 
-	[Fact] // job 17: music plays in a run at its volume and M toggles it; SoundManager draws variants and pitch; HUD selection sound
+	[Fact] // music plays in a run at its volume and M toggles it; SoundManager draws variants and pitch; HUD selection sound
 	public void Sound()
 	{
 		Play.Start();
@@ -150,7 +150,7 @@ public class MenuTests
 		Assert.True(Scene.hud.m_audio.isPlaying && !music.isPlaying);
 	}
 
-	[Fact] // job 18: H hides the HUD, F5 writes the next free screenshotN.jpg, the restart button reloads the level
+	[Fact] // H hides the HUD, F5 writes the next free screenshotN.jpg, the restart button reloads the level
 	public void Hotkeys()
 	{
 		Play.Start();
@@ -166,7 +166,7 @@ public class MenuTests
 		Assert.NotSame(game, Scene.game);
 	}
 
-	[Fact] // job 19: HUDTimer counts down, HUDSprite frames; after death HUDTextInput (backspace, Enter) sends a name to a HUDBoard row
+	[Fact] // HUDTimer counts down, HUDSprite frames; after death HUDTextInput (backspace, Enter) sends a name to a HUDBoard row
 	public void HudWidgets()
 	{
 		Play.Start();

@@ -22,7 +22,7 @@ public class PlayTests
 		return Units(label);
 	}
 
-	// Job 7: keyboard steers and thrusts, the camera follows, the cursor follows the aim; the mouse steers toward the cursor.
+	// keyboard steers and thrusts, the camera follows, the cursor follows the aim; the mouse steers toward the cursor.
 	[Fact]
 	public void Flight()
 	{
@@ -45,7 +45,7 @@ public class PlayTests
 		Assert.True((p.aimPos - target).magnitude < 1f, "input without a body");
 	}
 
-	// Job 8: the player's bullets hit a jet's critical (accuracy counted); a miner's mine detonates on the player.
+	// the player's bullets hit a jet's critical (accuracy counted); a miner's mine detonates on the player.
 	[Fact]
 	public void WeaponsAndTargeting()
 	{
@@ -58,7 +58,7 @@ public class PlayTests
 		Assert.True((mine.transform.position - Scene.player.position).magnitude < 4f && !mine.m_mesh.activeSelf, mine.transform.position + " " + Scene.player.position);
 	}
 
-	// Job 9: shots wreck the raptor's critical (hull down, section off, unit alive), then kill a jet (dead, explosion, tumble).
+	// shots wreck the raptor's critical (hull down, section off, unit alive), then kill a jet (dead, explosion, tumble).
 	[Fact]
 	public void Damage()
 	{
@@ -72,7 +72,7 @@ public class PlayTests
 		Assert.True(explosion.activeSelf && jet.m_body.useGravity && !jet.m_critical.gameObject.activeSelf);
 	}
 
-	// Job 10: NEW WAVE lines, then SCORE, COMBO and +N lines as jets die; kills counted by label.
+	// NEW WAVE lines, then SCORE, COMBO and +N lines as jets die; kills counted by label.
 	[Fact]
 	public void Scoring()
 	{
@@ -87,7 +87,7 @@ public class PlayTests
 		Assert.Equal(2, Scene.game.m_count.First(c => c.label == "JET").killed);
 	}
 
-	// Job 11: the wave releases one wing a second; a wing spawns independent copies (own criticals and weapons) ahead of the player.
+	// the wave releases one wing a second; a wing spawns independent copies (own criticals and weapons) ahead of the player.
 	[Fact]
 	public void Waves()
 	{
@@ -110,7 +110,7 @@ public class PlayTests
 		Assert.True(Play.Until(() => Play.Shows("2 SCORPIONS"), 2f) && Play.Shows("6 JETS") && Play.Shows("2 RAPTORS"), Play.Text);
 	}
 
-	// Job 12: jets take off, close in and hit the player; the carrier's elevator launches a jet on its animation event, then refills.
+	// jets take off, close in and hit the player; the carrier's elevator launches a jet on its animation event, then refills.
 	[Fact]
 	public void Enemies()
 	{
@@ -132,7 +132,7 @@ public class PlayTests
 		Assert.False(jet.hasFired, "fired out of range");
 	}
 
-	// Job 13: scoring counts down "UPGRADE IN", then "UPGRADING", the section brings the new body (hull, mass) and "UPGRADED".
+	// scoring counts down "UPGRADE IN", then "UPGRADING", the section brings the new body (hull, mass) and "UPGRADED".
 	[Fact]
 	public void Upgrade()
 	{
@@ -150,7 +150,7 @@ public class PlayTests
 		Assert.True(Scene.player.m_hull == 3 && Scene.player.m_body.mass == 2f && Scene.player.upgraded == 1);
 	}
 
-	// Job 15: flying into the beacon fires its event (ACCURACY) and hides it; flying past the range warns once.
+	// flying into the beacon fires its event (ACCURACY) and hides it; flying past the range warns once.
 	[Fact]
 	public void Triggers()
 	{
@@ -161,7 +161,7 @@ public class PlayTests
 		Assert.True(Play.Until(() => Play.Shows("RETURN TO THE COMBAT ZONE"), 15f, "thrust"), Play.Text);
 	}
 
-	// Job 16: F2 switches map and fog; far sections are culled; the fan spins; off-screen arrow, reticle and facing.
+	// F2 switches map and fog; far sections are culled; the fan spins; off-screen arrow, reticle and facing.
 	[Fact]
 	public void World()
 	{

@@ -23,7 +23,7 @@ public class DayTests
 
 	static void Wait() => Assert.True(Play.Until(() => !SteamInterface.IsBusy(), 5));
 
-	// the day comes from the server; runs of two users on today's board are listed by score with names at the next start.
+	// The day comes from the server; runs of two users on today's board are listed by score with names at the next start.
 	[Fact]
 	public void StartScreen()
 	{
@@ -44,7 +44,7 @@ public class DayTests
 		Assert.True(bob >= 0 && ann > bob, Play.Text);
 	}
 
-	// thrust starts the run: day-seeded table, waves reset, easy start, takeoff hint; "battleship" gives the hard start.
+	// Thrust starts the run: day-seeded table, waves reset, easy start, takeoff hint; "battleship" gives the hard start.
 	[Fact]
 	public void Launch()
 	{
@@ -93,7 +93,7 @@ public class DayTests
 		Assert.Equal(100, SteamInterface.GetScore(0).score);
 	}
 
-	// stats add/reset/upload, achievements, board create/upload/download around the user, user names.
+	// Stats add/reset/upload, achievements, board create/upload/download around the user, user names.
 	[Fact]
 	public void SteamCalls()
 	{

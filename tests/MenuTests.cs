@@ -42,7 +42,7 @@ public class MenuTests
 		Play.Frames(1);
 	}
 
-	[Fact] // escape opens the menu of fresh lines; keyboardY steps once per push; shoot clicks on its press edge; hovering selects
+	[Fact] // Escape opens the menu of fresh lines; keyboardY steps once per push; shoot clicks on its press edge; hovering selects
 	public void Menu()
 	{
 		Play.Start();
@@ -66,7 +66,7 @@ public class MenuTests
 		Assert.True(GameManager.isActive && !Play.Shows("RESUME"), Play.Text);
 	}
 
-	[Fact] // resolution, vsync and quality buttons show, apply and keep their new value for the next start
+	[Fact] // Resolution, vsync and quality buttons show, apply and keep their new value for the next start
 	public void Options()
 	{
 		Play.Start();
@@ -84,7 +84,7 @@ public class MenuTests
 		Assert.True(Play.Shows("RESOLUTION:854x480") && Play.Shows("VSYNC:OFF") && Play.Shows("Fastest"), Play.Text);
 	}
 
-	[Fact] // gamepad and gamepad cursor toggles, rebinding an axis by moving it, escape keeps the old axis, all kept
+	[Fact] // Gamepad and gamepad cursor toggles, rebinding an axis by moving it, escape keeps the old axis, all kept
 	public void Controls()
 	{
 		Play.Start();
@@ -114,7 +114,7 @@ public class MenuTests
 		Assert.Equal("GAMEPAD:DISABLED GAMEPAD CURSOR:OFF", InputController.GetGamepad() + " " + InputController.GetShowCursor());
 	}
 
-	[Fact] // the credits screen from the menu, and its button back to the menu
+	[Fact] // The credits screen from the menu, and its button back to the menu
 	public void Credits()
 	{
 		Play.Start();
@@ -125,7 +125,7 @@ public class MenuTests
 		Assert.True(Play.Shows("RESUME [ESC]") && !Play.Shows("SPECIAL THANKS"), Play.Text);
 	}
 
-	[Fact] // music plays in a run at its volume and M toggles it; SoundManager draws variants and pitch; HUD selection sound
+	[Fact] // Music plays in a run at its volume and M toggles it; SoundManager draws variants and pitch; HUD selection sound
 	public void Sound()
 	{
 		Play.Start();

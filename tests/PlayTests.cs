@@ -22,7 +22,7 @@ public class PlayTests
 		return Units(label);
 	}
 
-	// keyboard steers and thrusts, the camera follows, the cursor follows the aim; the mouse steers toward the cursor.
+	// Keyboard steers and thrusts, the camera follows, the cursor follows the aim; the mouse steers toward the cursor.
 	[Fact]
 	public void Flight()
 	{
@@ -45,7 +45,7 @@ public class PlayTests
 		Assert.True((p.aimPos - target).magnitude < 1f, "input without a body");
 	}
 
-	// the player's bullets hit a jet's critical (accuracy counted); a miner's mine detonates on the player.
+	// The player's bullets hit a jet's critical (accuracy counted); a miner's mine detonates on the player.
 	[Fact]
 	public void WeaponsAndTargeting()
 	{
@@ -58,7 +58,7 @@ public class PlayTests
 		Assert.True((mine.transform.position - Scene.player.position).magnitude < 4f && !mine.m_mesh.activeSelf, mine.transform.position + " " + Scene.player.position);
 	}
 
-	// shots wreck the raptor's critical (hull down, section off, unit alive), then kill a jet (dead, explosion, tumble).
+	// Shots wreck the raptor's critical (hull down, section off, unit alive), then kill a jet (dead, explosion, tumble).
 	[Fact]
 	public void Damage()
 	{
@@ -87,7 +87,7 @@ public class PlayTests
 		Assert.Equal(2, Scene.game.m_count.First(c => c.label == "JET").killed);
 	}
 
-	// the wave releases one wing a second; a wing spawns independent copies (own criticals and weapons) ahead of the player.
+	// The wave releases one wing a second; a wing spawns independent copies (own criticals and weapons) ahead of the player.
 	[Fact]
 	public void Waves()
 	{
@@ -110,7 +110,7 @@ public class PlayTests
 		Assert.True(Play.Until(() => Play.Shows("2 SCORPIONS"), 2f) && Play.Shows("6 JETS") && Play.Shows("2 RAPTORS"), Play.Text);
 	}
 
-	// jets take off, close in and hit the player; the carrier's elevator launches a jet on its animation event, then refills.
+	// Jets take off, close in and hit the player; the carrier's elevator launches a jet on its animation event, then refills.
 	[Fact]
 	public void Enemies()
 	{
@@ -132,7 +132,7 @@ public class PlayTests
 		Assert.False(jet.hasFired, "fired out of range");
 	}
 
-	// scoring counts down "UPGRADE IN", then "UPGRADING", the section brings the new body (hull, mass) and "UPGRADED".
+	// Scoring counts down "UPGRADE IN", then "UPGRADING", the section brings the new body (hull, mass) and "UPGRADED".
 	[Fact]
 	public void Upgrade()
 	{
@@ -150,7 +150,7 @@ public class PlayTests
 		Assert.True(Scene.player.m_hull == 3 && Scene.player.m_body.mass == 2f && Scene.player.upgraded == 1);
 	}
 
-	// flying into the beacon fires its event (ACCURACY) and hides it; flying past the range warns once.
+	// Flying into the beacon fires its event (ACCURACY) and hides it; flying past the range warns once.
 	[Fact]
 	public void Triggers()
 	{
